@@ -39,7 +39,7 @@ namespace MaderasMercaderes
         {
             // Removes only patches made under this Harmony id, leaving other mods' patches in
             // place.
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(PluginGuid);
         }
 
         private void ConfigureOffers()
